@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace GoogleCalendarReminder
 {
     /// <summary>
-    /// Keeps at most one entry per EventId and raises ListChanged after every change except Sort.
+    /// Keeps at most one entry per EventId and raises ListChanged after every change.
     /// </summary>
     public class EventEntryWrapperCollection : IEnumerable<EventEntryWrapper>
     {
@@ -66,11 +66,12 @@ namespace GoogleCalendarReminder
         }
 
         /// <summary>
-        /// Raises no ListChanged, so listeners are not told when only the order changes.
+        /// Raises ListChanged too, so listeners show the new order.
         /// </summary>
         public void Sort(Comparison<EventEntryWrapper> comparison)
         {
             _list.Sort(comparison);
+            OnListChanged(EventArgs.Empty);
         }
 
         private bool contains(EventEntryWrapper item)

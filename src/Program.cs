@@ -225,7 +225,9 @@ namespace GoogleCalendarReminder
             _checkInternetConnectionTimer.AutoReset = true;
             _checkInternetConnectionTimer.Elapsed += new ElapsedEventHandler(_checkInternetConnectionTimer_Elapsed);
 
-            // Setup service
+            // Setup service; it posts its events to this thread's context, so the Windows Forms
+            // one is set first.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             _eventService = new EventService();
 
             // Setup the calendar service
