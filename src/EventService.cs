@@ -355,6 +355,9 @@ namespace GoogleCalendarReminder {
                 if(Service == null)
                     throw new NullReferenceException("The Service property must be set before calling the Start method.");
 
+                // Cleared so a failure left by an earlier hourly reload doesn't count as this one's.
+                _exception = null;
+
                 // Loads events synchronously before the timers start; on failure the state stays
                 // Stopped and no Started event is posted.
                 _hourTimer_Elapsed(this, null);
@@ -367,8 +370,6 @@ namespace GoogleCalendarReminder {
                     _state = EventServiceState.Started;
                     _asyncOp.Post(_onStartedOccured, EventArgs.Empty);
                 }
-                // Cleared so the next Start attempt begins without a stale failure.
-                _exception = null;
             }
         }
 
@@ -411,7 +412,9 @@ namespace GoogleCalendarReminder {
             if(this.State != EventServiceState.Stopped) {
                 stopTimers();
                 // Clearing the list empties any bound list box.
-                _events.Clear();
+                lock (_events) {
+                    _events.Clear();
+                }
                 _state = EventServiceState.Stopped;
                 _asyncOp.Post(_onStoppedOccured, EventArgs.Empty);
             }

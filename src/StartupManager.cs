@@ -26,7 +26,7 @@ namespace GoogleCalendarReminder
             }
             set { 
                 if(value) _runKey.SetValue(_keyName, Application.ExecutablePath);
-                else _runKey.DeleteValue(_keyName);
+                else _runKey.DeleteValue(_keyName, false);
             }
         }
     }

@@ -117,6 +117,7 @@ namespace GoogleCalendarReminder.gui
                 System.Drawing.Drawing2D.LinearGradientMode.Vertical);
 
             e.Graphics.FillRectangle(linearGradientBrush, e.Bounds);
+            linearGradientBrush.Dispose();
 
             // The description rectangle overlaps the title padding so both fit within ItemHeight,
             // which counts the two font heights without padding.

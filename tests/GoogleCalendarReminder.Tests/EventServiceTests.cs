@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using Google.GData.Client;
 using Xunit;
@@ -46,6 +47,33 @@ namespace GoogleCalendarReminder.Tests
             }
             Assert.Equal(2, failures);
             Assert.Equal(EventServiceState.Stopped, service.State);
+        }
+
+        [Fact]
+        public void StartAfterAFailedHourlyReloadStarts()
+        {
+            EventService service = Calendar.NewService(Calendar.Password);
+            int failures = 0;
+            service.ExceptionOccured += (sender, e) => failures++;
+
+            using (new Calendar(Calendar.EntryDueNow("Standup", "alert", 10)))
+            {
+                service.Start();
+            }
+            // The hourly reload, brought forward, fails on its timer thread while the calendar is down.
+            System.Timers.Timer hourTimer = (System.Timers.Timer)typeof(EventService)
+                .GetField("_hourTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+            hourTimer.Interval = 100;
+            Calendar.Pump(() => failures == 1);
+            Assert.Equal(EventServiceState.Stopped, service.State);
+
+            using (new Calendar(Calendar.EntryDueNow("Standup", "alert", 10)))
+            {
+                service.Start();
+                Assert.Equal(EventServiceState.Started, service.State);
+                service.Stop();
+            }
+            Assert.Equal(1, failures);
         }
 
         [Fact]

@@ -12,6 +12,10 @@ namespace GoogleCalendarReminder.Tests
 
             StartupManager.StartWithWindows = false;
             Assert.False(StartupManager.StartWithWindows);
+
+            // Switching off once more, with no Run value left, does nothing.
+            StartupManager.StartWithWindows = false;
+            Assert.False(StartupManager.StartWithWindows);
         }
     }
 }
