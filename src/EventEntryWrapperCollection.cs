@@ -148,7 +148,7 @@ namespace GoogleCalendarReminder
 
         public event EventHandler ListChanged;
 
-        #region Enuerable
+        #region Enumerable
 
         #region IEnumerable<EventEntryWrapper> Members
 

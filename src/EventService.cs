@@ -193,16 +193,14 @@ namespace GoogleCalendarReminder {
             // second service created within the same second spins here until the text changes.
             while(true) {
                 try {
-                    string guid;
-
-                    guid = DateTime.Now.ToString();
+                    string key = DateTime.Now.ToString();
 
                     lock (_asyncIds) {
-                        if(_asyncIds[guid] == null) {
+                        if(_asyncIds[key] == null) {
                             // Captures the creating thread's synchronization context so posted
                             // events are raised there rather than on timer threads.
-                            _asyncOp = AsyncOperationManager.CreateOperation(guid);
-                            _asyncIds.Add(guid, _asyncOp);
+                            _asyncOp = AsyncOperationManager.CreateOperation(key);
+                            _asyncIds.Add(key, _asyncOp);
                             break;
                         }
                     }

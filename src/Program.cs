@@ -75,7 +75,7 @@ namespace GoogleCalendarReminder
             _notifyIcon.Visible = false;
         }
 
-        #region ContextMenuStrip.Items4Click
+        #region ContextMenuStrip.Items Click
         private static void changeCredentials_Click(object sender, EventArgs e) {
             GoogleAccountCredentials credentials = getCredentials();
             if(credentials != null) {
@@ -96,7 +96,7 @@ namespace GoogleCalendarReminder
             _eventService.Start();
         }
 
-        private static void newItem_CheckedChanged(object sender, EventArgs e) {
+        private static void validReminder_CheckedChanged(object sender, EventArgs e) {
             ToolStripMenuItem item = sender as ToolStripMenuItem;
 
             if(item != null) {
@@ -138,47 +138,47 @@ namespace GoogleCalendarReminder
 
             _notifyIcon.DoubleClick += new EventHandler(_notifyIcon_DoubleClick);
 
-            ToolStripMenuItem item1 = new ToolStripMenuItem("Update reminders", Properties.Resources.Refresh);
-            item1.Click += new EventHandler(updateReminders_Click);
+            ToolStripMenuItem updateRemindersItem = new ToolStripMenuItem("Update reminders", Properties.Resources.Refresh);
+            updateRemindersItem.Click += new EventHandler(updateReminders_Click);
 
-            ToolStripMenuItem item2 = new ToolStripMenuItem("Change credentials...", Properties.Resources.EditInformation);
-            item2.Click += new EventHandler(changeCredentials_Click);
+            ToolStripMenuItem changeCredentialsItem = new ToolStripMenuItem("Change credentials...", Properties.Resources.EditInformation);
+            changeCredentialsItem.Click += new EventHandler(changeCredentials_Click);
 
-            ToolStripMenuItem item3 = new ToolStripMenuItem("Startup with Windows");
-            item3.CheckOnClick = true;
-            item3.Checked = StartupManager.StartWithWindows;
-            item3.CheckedChanged += new EventHandler(startupWithWindows_CheckedChanged);
+            ToolStripMenuItem startupWithWindowsItem = new ToolStripMenuItem("Startup with Windows");
+            startupWithWindowsItem.CheckOnClick = true;
+            startupWithWindowsItem.Checked = StartupManager.StartWithWindows;
+            startupWithWindowsItem.CheckedChanged += new EventHandler(startupWithWindows_CheckedChanged);
 
-            ToolStripSeparator item4 = new ToolStripSeparator();
+            ToolStripSeparator remindersSeparator = new ToolStripSeparator();
 
-            ToolStripMenuItem item5 = new ToolStripMenuItem("Valid reminders");
-            ToolStripMenuItem tempItem;
+            ToolStripMenuItem validRemindersItem = new ToolStripMenuItem("Valid reminders");
+            ToolStripMenuItem reminderItem;
             // Builds one check item per static field of ReminderMethods, using its value as the
             // key.
-            foreach(var item in typeof(ReminderMethods).GetFields()) {
-                if(item.IsStatic) {
-                    tempItem = new ToolStripMenuItem(item.Name);
-                    tempItem.Tag = item.GetValue(item);
-                    tempItem.CheckOnClick = true;
-                    tempItem.Checked = Properties.Settings.Default.ValidReminders.Contains((string)tempItem.Tag);
-                    tempItem.CheckedChanged += new EventHandler(newItem_CheckedChanged);
-                    item5.DropDownItems.Add(tempItem);
+            foreach(var field in typeof(ReminderMethods).GetFields()) {
+                if(field.IsStatic) {
+                    reminderItem = new ToolStripMenuItem(field.Name);
+                    reminderItem.Tag = field.GetValue(field);
+                    reminderItem.CheckOnClick = true;
+                    reminderItem.Checked = Properties.Settings.Default.ValidReminders.Contains((string)reminderItem.Tag);
+                    reminderItem.CheckedChanged += new EventHandler(validReminder_CheckedChanged);
+                    validRemindersItem.DropDownItems.Add(reminderItem);
                 }
             }
 
-            ToolStripSeparator item6 = new ToolStripSeparator();
+            ToolStripSeparator quitSeparator = new ToolStripSeparator();
 
-            ToolStripMenuItem item7 = new ToolStripMenuItem("Quit");
-            item7.Click += new EventHandler(quitProgram_Click);
+            ToolStripMenuItem quitItem = new ToolStripMenuItem("Quit");
+            quitItem.Click += new EventHandler(quitProgram_Click);
 
             contextMenuStrip.Items.AddRange(new ToolStripItem[] { 
-            item1,
-            item2,
-            item3,
-            item4,
-            item5,
-            item6,
-            item7});
+            updateRemindersItem,
+            changeCredentialsItem,
+            startupWithWindowsItem,
+            remindersSeparator,
+            validRemindersItem,
+            quitSeparator,
+            quitItem});
 
             _notifyIcon.ContextMenuStrip = contextMenuStrip;
         }

@@ -23,13 +23,13 @@ namespace GoogleCalendarReminder
             _when = when;
             // The reminder array is built once, so reminders added to the When afterwards are not
             // reflected in Reminders.
-            var rList = new List<ReminderWrapper>(_when.Reminders.Count);
+            var reminderList = new List<ReminderWrapper>(_when.Reminders.Count);
             foreach (Reminder reminder in _when.Reminders)
             {
-                rList.Add(new ReminderWrapper(reminder));
+                reminderList.Add(new ReminderWrapper(reminder));
             }
             
-            _reminders = rList.ToArray();
+            _reminders = reminderList.ToArray();
         }
 
         public DateTime EndTime

@@ -106,7 +106,7 @@ namespace GoogleCalendarReminder.gui
 
             // Selected items temporarily use the caption colour at the top; the saved colour is
             // restored after drawing.
-            Color temp = _itemGradientTopColor;
+            Color savedTopColor = _itemGradientTopColor;
             if((e.State & DrawItemState.Selected) > 0) {
                 _itemGradientTopColor = SystemColors.ActiveCaption;
             }
@@ -133,7 +133,7 @@ namespace GoogleCalendarReminder.gui
             e.Graphics.DrawString(stringGenerator(this.DataSource[e.Index]),
                 _itemDescriptionFont, Brushes.Black, descriptionRect, _itemDescriptionStringFormat);
 
-            _itemGradientTopColor = temp;
+            _itemGradientTopColor = savedTopColor;
         }
         #endregion
 
