@@ -21,11 +21,10 @@ namespace GoogleCalendarReminder {
             q.StartTime = startTime;
             q.EndTime = endTime;
 
-            List<EventEntry> eventList;
             // Network call; failures propagate to the caller.
             EventFeed eventFeed = service.Query(q);
 
-            eventList = new List<EventEntry>(eventFeed.Entries.Count);
+            List<EventEntry> eventList = new List<EventEntry>(eventFeed.Entries.Count);
 
             foreach(EventEntry eventEntry in eventFeed.Entries) {
                 eventList.Add(eventEntry);

@@ -78,33 +78,27 @@ namespace GoogleCalendarReminder {
         }
 
         private void onEventOccuredHandler(object e) {
-            EventEntryWrapperEventArgs ee = e as EventEntryWrapperEventArgs;
-            this.OnEventOccured(ee);
+            this.OnEventOccured(e as EventEntryWrapperEventArgs);
         }
 
         private void onExceptionOccuredHandler(object e) {
-            AsyncCompletedEventArgs ee = e as AsyncCompletedEventArgs;
-            this.OnExceptionOccured(ee);
+            this.OnExceptionOccured(e as AsyncCompletedEventArgs);
         }
 
         private void onPausedHandler(object e) {
-            EventArgs ee = e as EventArgs;
-            this.OnPaused(ee);
+            this.OnPaused(e as EventArgs);
         }
 
         private void onResumedHandler(object e) {
-            EventArgs ee = e as EventArgs;
-            this.OnResumed(ee);
+            this.OnResumed(e as EventArgs);
         }
 
         private void onStartedHandler(object e) {
-            EventArgs ee = e as EventArgs;
-            this.OnStarted(ee);
+            this.OnStarted(e as EventArgs);
         }
 
         private void onStoppedHandler(object e) {
-            EventArgs ee = e as EventArgs;
-            this.OnStopped(ee);
+            this.OnStopped(e as EventArgs);
         }
 
         /// <summary>

@@ -30,13 +30,13 @@ namespace GoogleCalendarReminder
                 switch (_reminder.Method)
                 {
                     case Reminder.ReminderMethod.alert:
-                        return ReminderMethods.Alert.ToString();
+                        return ReminderMethods.Alert;
                     case Reminder.ReminderMethod.email:
-                        return ReminderMethods.Email.ToString();
+                        return ReminderMethods.Email;
                     case Reminder.ReminderMethod.sms:
-                        return ReminderMethods.Sms.ToString();
+                        return ReminderMethods.Sms;
                     default:
-                        return ReminderMethods.Sms.ToString();
+                        return ReminderMethods.Sms;
                 }
             }
         }
